@@ -18,7 +18,8 @@ public sealed class ApiException(ApiErrorKind kind, string message, int status =
 /// </summary>
 public static class Api
 {
-    public const string BaseUrl = "https://www.tvservice.example";
+    public static readonly string BaseUrl =
+        Environment.GetEnvironmentVariable("DORVEVIO_API_URL") ?? "https://www.tvservice.example";
 
     /// <summary>API deserialization options: web defaults with number-as-string.</summary>
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web)
@@ -148,8 +149,7 @@ public static class Api
         if (string.IsNullOrEmpty(refresh)) return false;
         try
         {
-            using var req = new HttpRequestMessage(HttpMethod.Post,
-                "https://www.tvservice.example/api/auth/v1/auth/refresh");
+            using var req = new HttpRequestMessage(HttpMethod.Post, BaseUrl + "/api/auth/v1/auth/refresh");
             req.Content = new StringContent(JsonSerializer.Serialize(new { refresh_token = refresh }),
                 Encoding.UTF8, "application/json");
             // No cancellation token is passed, so one caller cancelling cannot abort a refresh
