@@ -14,7 +14,7 @@ public sealed class ApiException(ApiErrorKind kind, string message, int status =
 }
 
 /// <summary>
-/// API client (A1) – uniform JSON/auth/timeout/401-refresh.
+/// API client – uniform JSON/auth/timeout/401-refresh.
 /// </summary>
 public static class Api
 {
@@ -120,7 +120,7 @@ public static class Api
         return bytes;
     }
 
-    // ---------------- Refresh (A4): at most one refresh at a time ----------------
+    // ---------------- Refresh: at most one refresh at a time ----------------
 
     private static readonly object RefreshGate = new();
     private static Task<bool>? _ongoingRefresh;

@@ -9,7 +9,7 @@ using DorveVio.Core;
 namespace DorveVio.Views;
 
 /// <summary>
-/// Scrub bar (C15) – current·track·total, draggable, knob drawn at drag or current.
+/// Scrub bar – current·track·total, draggable, knob drawn at drag or current.
 /// </summary>
 public sealed class ScrubBar : UserControl
 {
