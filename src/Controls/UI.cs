@@ -21,7 +21,7 @@ public static class UI
         return obj;
     }
 
-    public static TextBlock T(string text, double size, FontWeight weight, IBrush? brush = null)
+    public static TextBlock Text(string text, double size, FontWeight weight, IBrush? brush = null)
         => new() { Text = text, FontSize = size, FontWeight = weight, Foreground = brush ?? Brushes.White };
 
     public static BoxShadows Shadow(double x, double y, double opacity)

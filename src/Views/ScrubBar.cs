@@ -23,8 +23,8 @@ public sealed class ScrubBar : UserControl
     public ScrubBar()
     {
         // Fixed width keeps the bar from shifting as the digit count of the time changes.
-        _cur = UI.Do(UI.T("0:00", 11, FontWeight.SemiBold), t => { t.FontFamily = UI.Mono; t.Width = 52; t.TextAlignment = TextAlignment.Right; });
-        _total = UI.Do(UI.T("--:--", 11, FontWeight.SemiBold, Palette.White(0.7)), t => { t.FontFamily = UI.Mono; t.Width = 52; });
+        _cur = UI.Do(UI.Text("0:00", 11, FontWeight.SemiBold), t => { t.FontFamily = UI.Mono; t.Width = 52; t.TextAlignment = TextAlignment.Right; });
+        _total = UI.Do(UI.Text("--:--", 11, FontWeight.SemiBold, Palette.White(0.7)), t => { t.FontFamily = UI.Mono; t.Width = 52; });
         _track = new Border { Height = 4, CornerRadius = new CornerRadius(2), Background = Palette.White(0.25), VerticalAlignment = VerticalAlignment.Center };
         _fill = new Border { Height = 4, CornerRadius = new CornerRadius(2), Background = Palette.Brush(Palette.Purple), HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center };
         _knob = new Border
