@@ -66,8 +66,8 @@ public sealed class ScrubBar : UserControl
     public void Update(float position, int cur, int total)
     {
         _pos = position;
-        _cur.Text = Names.FormatTime(cur);
-        _total.Text = total > 0 ? Names.FormatTime(total) : "--:--";
+        _cur.Text = Format.FormatTime(cur);
+        _total.Text = total > 0 ? Format.FormatTime(total) : "--:--";
         // While dragging, playback updates change only the time labels, so the knob stays under
         // the pointer.
         if (!_dragging) Layout();

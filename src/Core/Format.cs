@@ -1,6 +1,6 @@
 namespace DorveVio.Core;
 
-public static class Names
+public static class Format
 {
     /// <summary>m:ss under an hour, h:mm:ss from an hour on.</summary>
     public static string FormatTime(int seconds) => seconds >= 3600
